@@ -82,7 +82,8 @@ namespace ZenteRa.Controls.Simple
 
 		protected override void OnMouseEnter(MouseEventArgs e)
 		{
-			// Only the caption changes on hover; the background keeps its current color.
+			// Hover lightens the background and the caption.
+			BorderBackground.Background = new SolidColorBrush(_hoverColor);
 			TextLabel.Foreground = new SolidColorBrush(_textHoverColor);
 		}
 
