@@ -23,7 +23,7 @@ sealed class VersionInfo
 static class Versioning
 {
     private const string k_appDataLocation = "Zenroro", k_appName = "ZenteRa";
-    private const string k_remoteServerPath = "https://app.educational-service.example/service/";
+    private static readonly string k_remoteServerPath = Environment.GetEnvironmentVariable("LAUNCHER_SERVER") ?? "https://app.educational-service.example/service/";
     private const string k_getAllVersions = "getAppVersions";
     private const string k_getVersionFile = "getAppFile";
 
