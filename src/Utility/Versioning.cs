@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -77,15 +78,18 @@ static class Versioning
 
         using HttpClient client = new HttpClient();
 
-        HttpResponseMessage response = await client.GetAsync(k_remoteServerPath + k_getAllVersions);
+        HttpResponseMessage response;
+        try { response = await client.GetAsync(k_remoteServerPath + k_getAllVersions); }
+        catch (HttpRequestException) { return null; }
         if (!response.IsSuccessStatusCode) return null;
 
         return _cachedVersions = JsonConvert.DeserializeObject<VersionInfo[]>(await response.Content.ReadAsStringAsync());
     }
 
-    internal static void GetLatestVersion(out VersionInfo version)
+    internal static bool GetLatestVersion([MaybeNullWhen(false)] out VersionInfo version)
     {
-        version = _cachedVersions![_cachedVersions.Length - 1];
+        version = _cachedVersions?.LastOrDefault();
+        return version != null;
     }
 
     internal static string GetRequestForVersion(VersionInfo version)

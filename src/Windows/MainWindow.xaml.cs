@@ -67,7 +67,12 @@ public partial class MainWindow : Window
     private void RefreshInstallStatus()
     {
         bool res = Versioning.IsInstalled(out Version? v);
-        Versioning.GetLatestVersion(out VersionInfo latest);
+        if (!Versioning.GetLatestVersion(out VersionInfo latest))
+        {
+            ButtonsContainer.Visibility = Visibility.Collapsed;
+            Info.Text = "Impossibile ottenere le versioni disponibili";
+            return;
+        }
 
         bool isLatestVersion = latest.Version == v;
 
@@ -168,7 +173,7 @@ public partial class MainWindow : Window
 
         await Versioning.GetOnlineVersionsAsync();
 
-        await Task.Delay(minEndTime - DateTime.Now);
+        await Task.Delay(Math.Max(0, (int)(minEndTime - DateTime.Now).TotalMilliseconds));
 
         AnimateLogo(true);
         AnimateIngress();

@@ -18,20 +18,21 @@ public class LauncherTests
     private static readonly string s_root = Directory.CreateTempSubdirectory("launcher-tests").FullName;
     private static readonly string s_releases = Directory.CreateDirectory(Path.Combine(s_root, "releases")).FullName;
     private static readonly string s_dataHome = Directory.CreateDirectory(Path.Combine(s_root, "data")).FullName;
-    private static readonly AppServer s_server;
+    private static readonly string s_prefix;
+    private static AppServer s_server;
 
     static LauncherTests()
     {
         TcpListener probe = new(IPAddress.Loopback, 0);
         probe.Start();
-        string prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/service/";
+        s_prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/service/";
         probe.Stop();
 
-        Environment.SetEnvironmentVariable("LAUNCHER_SERVER", prefix);
+        Environment.SetEnvironmentVariable("LAUNCHER_SERVER", s_prefix);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", s_dataHome);
         Versioning.Initialize();
 
-        s_server = new AppServer(s_releases, prefix);
+        s_server = new AppServer(s_releases, s_prefix);
         s_server.Start();
     }
 
@@ -127,5 +128,23 @@ public class LauncherTests
 
         Assert.Single((await Versioning.GetOnlineVersionsAsync())!);
         Assert.Equal(2, (await Versioning.GetOnlineVersionsAsync(true))!.Length);
+    }
+
+    [Fact]
+    public async Task AMissingVersionListIsReportedNotThrown()
+    {
+        Assert.Empty((await Versioning.GetOnlineVersionsAsync(true))!);
+        Assert.False(Versioning.GetLatestVersion(out _));
+
+        s_server.Dispose();
+        try
+        {
+            Assert.Null(await Versioning.GetOnlineVersionsAsync(true));
+        }
+        finally
+        {
+            s_server = new AppServer(s_releases, s_prefix);
+            s_server.Start();
+        }
     }
 }
