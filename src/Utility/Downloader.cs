@@ -60,7 +60,7 @@ class Downloader : IDisposable
                     totalBytesRead += bytesRead;
 
                     double p = (double)totalBytesRead / totalBytes;
-                    progressCallback?.Invoke(p, $"Scaricando ({Math.Floor(p * 100)}%)");
+                    if (totalBytes > 0) progressCallback?.Invoke(p, $"Scaricando ({Math.Floor(p * 100)}%)");
 
                     await zipFileStream.WriteAsync(buffer, 0, bytesRead);
                 }

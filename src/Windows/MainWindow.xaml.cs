@@ -106,7 +106,7 @@ public partial class MainWindow : Window
 
         using Downloader downloader = new(req, Versioning.GetInstallFolder(), latest);
 
-        await downloader.TryDownloadAsync((p, i) =>
+        bool installed = await downloader.TryDownloadAsync((p, i) =>
         {
             Progressbar.SetProgress(p);
             Info.Text = i;
@@ -119,6 +119,7 @@ public partial class MainWindow : Window
 
         RefreshInstallStatus();
 
+        if (!installed) MessageBox.Show(this, "Installazione non riuscita.", "Errore", MessageBoxButton.OK, MessageBoxImage.Error);
     }
 
     private void Update()
