@@ -48,14 +48,14 @@ class Downloader : IDisposable
 
             long totalBytesRead = 0;
 
-            using (var memoryStream = await response.Content.ReadAsStreamAsync())
+            using (var contentStream = await response.Content.ReadAsStreamAsync())
             {
                 var buffer = new byte[8192];
                 int bytesRead;
 
                 long totalBytes = response.Content.Headers.ContentLength ?? -1L;
 
-                while ((bytesRead = await memoryStream.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                while ((bytesRead = await contentStream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                 {
                     totalBytesRead += bytesRead;
 
@@ -92,10 +92,10 @@ class Downloader : IDisposable
                 await Task.Delay(500);
             }
         }
-        catch (Exception ce)
+        catch (Exception ex)
         {
             Console.ForegroundColor = ConsoleColor.Red;
-            Console.WriteLine(ce.Message);
+            Console.WriteLine(ex.Message);
             Console.ResetColor();
             return false;
         }
