@@ -94,8 +94,7 @@ static class Versioning
 
     internal static string GetRequestForVersion(VersionInfo version)
     {
-        string path = $"{k_remoteServerPath}{k_getVersionFile}?filename={version.FileName}";
-        return path;
+        return $"{k_remoteServerPath}{k_getVersionFile}?filename={version.FileName}";
     }
 
     internal static string? GetInstallFolder() => _appInstallPath;
