@@ -60,7 +60,7 @@ namespace ZenteRa.Controls.Simple
 				_hoverColor = (Color)FindResource(_useRedColor ? "ZenroroLightRedColor" : "ZenroroLightBlueColor");
 				_pressedColor = (Color)FindResource(_useRedColor ? "ZenroroDarkRedColor" : "ZenroroDarkBlueColor");
 				// Repaints at once so a theme switch shows without waiting for a mouse event.
-				BorderBackground.Background = new SolidColorBrush((Color)FindResource(_useRedColor ? "ZenroroRedColor" : "ZenroroBlueColor"));
+				BorderBackground.Background = new SolidColorBrush(_normalColor);
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace ZenteRa.Controls.Simple
 		private void OnEnableDisable(object sender, DependencyPropertyChangedEventArgs e)
 		{
 			// Disabled buttons render at half opacity; enabled ones at full.
-			Opacity = (bool)e.NewValue ? 1 : 0.5f;
+			Opacity = (bool)e.NewValue ? 1 : 0.5;
 		}
 	}
 }
