@@ -66,7 +66,7 @@ public partial class MainWindow : Window
 
     private void RefreshInstallStatus()
     {
-        bool res = Versioning.IsInstalled(out Version? v);
+        bool isInstalled = Versioning.IsInstalled(out Version? installedVersion);
         if (!Versioning.GetLatestVersion(out VersionInfo latest))
         {
             ButtonsContainer.Visibility = Visibility.Collapsed;
@@ -74,14 +74,14 @@ public partial class MainWindow : Window
             return;
         }
 
-        bool isLatestVersion = latest.Version == v;
+        bool isLatestVersion = latest.Version == installedVersion;
 
-        BtnInstall.Visibility = res ? Visibility.Collapsed : Visibility.Visible;
-        BtnUpdate.Visibility = res && !isLatestVersion ? Visibility.Visible : Visibility.Collapsed;
-        BtnLaunch.Visibility = res && isLatestVersion ? Visibility.Visible : Visibility.Collapsed;
-        BtnUninstall.Visibility = res ? Visibility.Visible : Visibility.Collapsed;
+        BtnInstall.Visibility = isInstalled ? Visibility.Collapsed : Visibility.Visible;
+        BtnUpdate.Visibility = isInstalled && !isLatestVersion ? Visibility.Visible : Visibility.Collapsed;
+        BtnLaunch.Visibility = isInstalled && isLatestVersion ? Visibility.Visible : Visibility.Collapsed;
+        BtnUninstall.Visibility = isInstalled ? Visibility.Visible : Visibility.Collapsed;
 
-        Info.Text = res ? isLatestVersion ? "Ultima versione installata" : "Aggiornamento disponibile" : "Nessuna installazione trovata";
+        Info.Text = isInstalled ? isLatestVersion ? "Ultima versione installata" : "Aggiornamento disponibile" : "Nessuna installazione trovata";
 
         UpdateLayout();
     }
@@ -106,10 +106,10 @@ public partial class MainWindow : Window
 
         using Downloader downloader = new(req, Versioning.GetInstallFolder(), latest);
 
-        bool installed = await downloader.TryDownloadAsync((p, i) =>
+        bool installed = await downloader.TryDownloadAsync((progress, text) =>
         {
-            Progressbar.SetProgress(p);
-            Info.Text = i;
+            Progressbar.SetProgress(progress);
+            Info.Text = text;
         });
 
         ButtonsContainer.Visibility = Visibility.Visible;
@@ -124,17 +124,17 @@ public partial class MainWindow : Window
 
     private void Update()
     {
-        bool res = Versioning.IsInstalled(out Version? v);
+        bool isInstalled = Versioning.IsInstalled(out Version? installedVersion);
         Versioning.GetLatestVersion(out VersionInfo latest);
 
-        if (res && latest.Version <= v) return;
+        if (isInstalled && latest.Version <= installedVersion) return;
 
         DownloadAsync();
     }
 
     private void LaunchApp()
     {
-        string? path = Directory.GetFiles(Versioning.GetInstallFolder(), "*.exe").First(f => Path.GetFileName(f) != "UnityCrashHandler64.exe");
+        string path = Directory.GetFiles(Versioning.GetInstallFolder(), "*.exe").First(f => Path.GetFileName(f) != "UnityCrashHandler64.exe");
         ProcessStartInfo info = new ProcessStartInfo(path);
 
         Process.Start(info);
@@ -144,9 +144,9 @@ public partial class MainWindow : Window
 
     private void DeleteInstallation()
     {
-        MessageBoxResult p = MessageBox.Show(this, "Sei sicuro di voler disinstallare la versione corrente?\nQuesta azione non può essere annullata.", "Disinstalla", MessageBoxButton.YesNo, MessageBoxImage.Warning);
+        MessageBoxResult answer = MessageBox.Show(this, "Sei sicuro di voler disinstallare la versione corrente?\nQuesta azione non può essere annullata.", "Disinstalla", MessageBoxButton.YesNo, MessageBoxImage.Warning);
 
-        if (p != MessageBoxResult.Yes) return;
+        if (answer != MessageBoxResult.Yes) return;
 
         DirectoryInfo directoryInfo = new DirectoryInfo(Versioning.GetInstallFolder());
         if (directoryInfo.Exists)
